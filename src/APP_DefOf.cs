@@ -11,6 +11,7 @@ namespace AutoPrisonProcessing;
 public static class APP_DefOf
 {
     public static JobDef APP_ProcessPrisoner;
+    public static WorkGiverDef APP_ProcessPrisoners;
     public static StatDef APP_PrisonSuppression;
     public static ThingDef APP_PrisonRobeTop;
     public static ThingDef APP_PrisonRobeBottom;
