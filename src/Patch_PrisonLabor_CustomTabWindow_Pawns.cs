@@ -14,6 +14,15 @@ namespace AutoPrisonProcessing;
 internal static class Patch_PrisonLabor_CustomTabWindow_Pawns
 {
     /// <summary>
+    /// Harmony refuses a patch class that has no target, so the class is skipped when the add-on is
+    /// absent.
+    /// </summary>
+    private static bool Prepare()
+    {
+        return TargetMethods().Any();
+    }
+
+    /// <summary>
     /// Yields nothing when the add-on's window type or its Pawns getter cannot be found, so nothing
     /// is patched.
     /// </summary>

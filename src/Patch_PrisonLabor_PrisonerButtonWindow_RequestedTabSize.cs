@@ -3,6 +3,7 @@
  * add-on is active.
  */
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
@@ -13,6 +14,15 @@ namespace AutoPrisonProcessing;
 [HarmonyPatch]
 internal static class Patch_PrisonLabor_PrisonerButtonWindow_RequestedTabSize
 {
+    /// <summary>
+    /// Harmony refuses a patch class that has no target, so the class is skipped when the add-on is
+    /// absent.
+    /// </summary>
+    private static bool Prepare()
+    {
+        return TargetMethods().Any();
+    }
+
     private static IEnumerable<MethodBase> TargetMethods()
     {
         var type = AccessTools.TypeByName("PrisonLabor.Core.MainButton_Window.PrisonerButtonWindow");
