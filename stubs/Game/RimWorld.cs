@@ -232,6 +232,7 @@ public class Bill_Mech
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual bool PawnAllowedToStartAnew(Pawn p) => p.mechanitor.CanControlMechs;
 }
+
 public abstract class WorkGiver_Scanner
 {
     public abstract IEnumerable<Thing> PotentialWorkThingsGlobal(Pawn pawn);

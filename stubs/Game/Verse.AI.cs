@@ -18,6 +18,7 @@ public class ThinkNode
     public IEnumerable<ThinkNode> ThisAndChildrenRecursive =>
         subNodes.SelectMany(node => node.ThisAndChildrenRecursive).Prepend(this);
 }
+
 public enum TargetIndex { A, B, C }
 
 public struct LocalTargetInfo

@@ -103,6 +103,7 @@ public static class DefOfHelper
     /// <summary>The stand-in does not check what is read before the defs are bound.</summary>
     public static void EnsureInitializedInCtor(Type defOf) { }
 }
+
 public record struct IntVec3(int x, int y, int z)
 {
     public float DistanceTo(IntVec3 other) => MathF.Sqrt((x - other.x) * (x - other.x) + (z - other.z) * (z - other.z));
