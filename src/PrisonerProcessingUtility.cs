@@ -99,7 +99,7 @@ public static class PrisonerProcessingUtility
             return true;
         }
 
-        // A missing uniform counts only when a jumpsuit or either robe part can be reached.
+        // A missing uniform counts only when a jumpsuit or a robe part not yet worn can be reached.
         if (!HasPrisonUniform(prisoner) && HasAnyWearableUniformAvailable(prisoner, warden))
         {
             return true;
@@ -430,7 +430,7 @@ public static class PrisonerProcessingUtility
     }
 
     /// <summary>
-    /// Finding either robe part counts as available, even though a full robe needs both.
+    /// Finding a robe part not yet worn counts as available, even though a full robe needs both.
     /// </summary>
     private static bool HasAnyWearableUniformAvailable(Pawn prisoner, Pawn warden)
     {
@@ -439,8 +439,10 @@ public static class PrisonerProcessingUtility
             return true;
         }
 
-        return FindWearable(APP_DefOf.APP_PrisonRobeTop, prisoner, warden) != null ||
-               FindWearable(APP_DefOf.APP_PrisonRobeBottom, prisoner, warden) != null;
+        return (!IsWearing(APP_DefOf.APP_PrisonRobeTop, prisoner) &&
+                FindWearable(APP_DefOf.APP_PrisonRobeTop, prisoner, warden) != null) ||
+               (!IsWearing(APP_DefOf.APP_PrisonRobeBottom, prisoner) &&
+                FindWearable(APP_DefOf.APP_PrisonRobeBottom, prisoner, warden) != null);
     }
 
     private static void EquipPrisonUniform(Pawn warden, Pawn prisoner)
@@ -485,8 +487,8 @@ public static class PrisonerProcessingUtility
             apparel.DeSpawn();
         }
 
-        // Worn as locked apparel, without dropping any item it replaces.
-        prisoner.apparel.Wear(apparel, false, true);
+        // Worn as locked apparel; any item it replaces is dropped.
+        prisoner.apparel.Wear(apparel, true, true);
         return true;
     }
 

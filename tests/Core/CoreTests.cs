@@ -112,12 +112,13 @@ public class CoreTests
     }
 
     [Fact]
-    public void J3_LoneRobePartIsWornAndNothingLeftToFindIsNotFlaggedAgain()
+    public void J3_LoneRobePartIsWornAndNothingNewToWearIsNotFlaggedAgain()
     {
         var colony = new Colony();
         colony.gear.Skip(1).ToList().ForEach(thing => thing.DeSpawn());
         Pawn prisoner = Processed(colony).prisoner;
         Assert.Equal(new[] { "Apparel_Underwear", "APP_PrisonRobeTop" }, Worn(prisoner));
+        colony.Spawn("APP_PrisonRobeTop", 14, 2);
         Assert.False(PrisonerProcessingUtility.NeedsProcessing(prisoner, colony.warden));
     }
 
