@@ -19,7 +19,7 @@ internal static class Patch_StatWorker_GetValueUnfinalized
 
     private static void Postfix(StatWorker __instance, StatRequest req, ref float __result)
     {
-        if (ReferenceEquals((StatDef)StatField.GetValue(__instance), StatDefOf.MoveSpeed) &&
+        if (ReferenceEquals(StatField.GetValue(__instance), StatDefOf.MoveSpeed) &&
             req.HasThing &&
             req.Thing is Pawn pawn &&
             PrisonerProcessingUtility.IsWearingLegShackles(pawn))
