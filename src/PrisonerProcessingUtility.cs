@@ -351,8 +351,7 @@ public static class PrisonerProcessingUtility
 
         if (prisoner.inventory?.innerContainer != null)
         {
-            List<Thing> inventoryItems = prisoner.inventory.innerContainer.ToList();
-            foreach (Thing thing in inventoryItems)
+            foreach (Thing thing in prisoner.inventory.innerContainer.ToList())
             {
                 if (prisoner.inventory.innerContainer.TryDrop(thing, warden.Position, prisoner.Map, ThingPlaceMode.Near, out Thing resultingThing))
                 {
